@@ -1,7 +1,6 @@
 using System;
 using Rhino;
 using Rhino.Commands;
-using Rhino.Display;
 using Rhino.PlugIns;
 
 public class CompilerPlugin : PlugIn
