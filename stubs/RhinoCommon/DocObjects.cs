@@ -10,9 +10,9 @@ using Rhino.Geometry;
 
 namespace Rhino.DocObjects
 {
-  public enum ObjectType { None = 0, Point = 1, Surface = 8, Brep = 0x10, Mesh = 0x20, SubD = 0x40000, Extrusion = 0x40000000 }
+  public enum ObjectType { Point = 1, Surface = 8, Brep = 0x10, Mesh = 0x20, SubD = 0x40000, Extrusion = 0x40000000 }
 
-  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1, MaterialFromParent = 3 }
+  public enum ObjectMaterialSource { MaterialFromLayer = 0, MaterialFromObject = 1 }
 
   public class Layer
   {

@@ -75,16 +75,16 @@ namespace Rhino.Commands
 {
   public enum Result { Success = 0, Cancel = 1, Nothing = 2, Failure = 3 }
 
-  public enum RunMode { Interactive = 0, Scripted = 1 }
+  public enum RunMode { Scripted = 1 }
 
   [Flags]
-  public enum Style { None = 0, Hidden = 1, ScriptRunner = 2 }
+  public enum Style { Hidden = 1, ScriptRunner = 2 }
 
   [AttributeUsage(AttributeTargets.Class)]
+  // The host runs every registered command by its name, whatever its style.
   public sealed class CommandStyleAttribute : Attribute
   {
-    public CommandStyleAttribute(Style styles) { Styles = styles; }
-    public Style Styles { get; }
+    public CommandStyleAttribute(Style styles) { }
   }
 
   public abstract class Command
@@ -116,7 +116,7 @@ namespace Rhino.Commands
 
 namespace Rhino.PlugIns
 {
-  public enum LoadReturnCode { ErrorNoDialog = -1, ErrorShowDialog = 0, Success = 1 }
+  public enum LoadReturnCode { Success = 1 }
 
   public enum LoadPlugInResult { Success = 0, SuccessAlreadyLoaded = 1, ErrorUnknown = 2 }
 
