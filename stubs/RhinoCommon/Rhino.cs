@@ -23,8 +23,9 @@ namespace Rhino
     /// <summary>Runs the registered command that the script names on the active document.</summary>
     public static bool RunScript(string script, bool echo)
     {
-      if (echo) { WriteLine("Command: " + script.Trim()); }
-      return Command.Run(script.Trim(), RhinoDoc.ActiveDoc);
+      string name = script.Trim();
+      if (echo) { WriteLine("Command: " + name); }
+      return Command.Run(name, RhinoDoc.ActiveDoc);
     }
   }
 
@@ -80,8 +81,8 @@ namespace Rhino.Commands
   [Flags]
   public enum Style { Hidden = 1, ScriptRunner = 2 }
 
-  [AttributeUsage(AttributeTargets.Class)]
   // The host runs every registered command by its name, whatever its style.
+  [AttributeUsage(AttributeTargets.Class)]
   public sealed class CommandStyleAttribute : Attribute
   {
     public CommandStyleAttribute(Style styles) { }
@@ -116,7 +117,7 @@ namespace Rhino.Commands
 
 namespace Rhino.PlugIns
 {
-  public enum LoadReturnCode { Success = 1 }
+  public enum LoadReturnCode { ErrorShowDialog = 0, Success = 1 }
 
   public enum LoadPlugInResult { Success = 0, SuccessAlreadyLoaded = 1, ErrorUnknown = 2 }
 
@@ -180,8 +181,8 @@ namespace Rhino.Input
     {
       while (true) {
         RhinoApp.WriteLine(prompt + ":");
-        string answer = Console.In.ReadLine();
-        if (answer == null || answer.Trim().Length > 0 || acceptNothing) { return answer == null ? null : answer.Trim(); }
+        string answer = Console.In.ReadLine()?.Trim();
+        if (answer == null || answer.Length > 0 || acceptNothing) { return answer; }
       }
     }
   }

@@ -28,10 +28,7 @@ namespace Rhino.Runtime
       return new PythonScript();
     }
 
-    public object ScriptContextDoc {
-      get { return scriptcontext.GetVariable("doc"); }
-      set { scriptcontext.SetVariable("doc", value); }
-    }
+    public object ScriptContextDoc { set { scriptcontext.SetVariable("doc", value); } }
 
     public void SetVariable(string name, object value) { scope.SetVariable(name, value); }
 
