@@ -71,7 +71,7 @@ public class Command_VALTAREX_BatchRename : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // The whole buffer is transformed at once; PKCS7 leaves 32 to 47 bytes from 48. A wrong key or
+    // The whole buffer is transformed at once and its PKCS7 padding stripped. A wrong key or
     // corrupt data throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

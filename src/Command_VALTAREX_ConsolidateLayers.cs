@@ -73,7 +73,7 @@ public class Command_VALTAREX_ConsolidateLayers : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // With 48 input bytes, PKCS7 removal leaves 32 to 47. Bad padding raises
+    // PKCS7 padding is removed here. Bad padding raises
     // CryptographicException.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

@@ -73,7 +73,7 @@ public class Command_VALTAREX_DeleteHiddenLayers : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // 48 cipher bytes yield 32 to 47 plain bytes after padding removal. Corrupt input throws.
+    // The plain bytes come back with the padding removed. Corrupt input throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);
   }

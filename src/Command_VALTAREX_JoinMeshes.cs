@@ -72,7 +72,7 @@ public class Command_VALTAREX_JoinMeshes : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // PKCS7 removes 1 to 16 bytes, so 48 bytes become 32 to 47. A mismatched key throws
+    // PKCS7 removes 1 to 16 padding bytes. A mismatched key throws
     // CryptographicException.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

@@ -72,7 +72,7 @@ public class Command_VALTAREX_MaterialPluginToRhino : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // 48 cipher bytes decrypt to 32 to 47 after padding removal. Bad padding throws.
+    // The cipher bytes decrypt with the padding removed. Bad padding throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);
   }

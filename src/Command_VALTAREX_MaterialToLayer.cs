@@ -71,7 +71,7 @@ public class Command_VALTAREX_MaterialToLayer : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // 48 cipher bytes yield 32 to 47 plain bytes once PKCS7 padding is stripped. Corrupt input
+    // The plain bytes are what remains once PKCS7 padding is stripped. Corrupt input
     // throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

@@ -71,7 +71,7 @@ public class Command_VALTAREX_MaterialsReplace : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // PKCS7 leaves 32 to 47 bytes from 48. A mismatched key or tampered text throws
+    // PKCS7 padding is stripped here. A mismatched key or tampered text throws
     // CryptographicException.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

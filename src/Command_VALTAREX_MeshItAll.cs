@@ -70,7 +70,7 @@ public class Command_VALTAREX_MeshItAll : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // The final block drops PKCS7 padding: 48 bytes in gives 32 to 47 bytes out. A bad key or bad
+    // The final block drops the PKCS7 padding. A bad key or bad
     // data throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

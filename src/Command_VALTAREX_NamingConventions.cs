@@ -72,7 +72,7 @@ public class Command_VALTAREX_NamingConventions : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // From 48 cipher bytes, 32 to 47 remain after padding removal. Invalid padding throws.
+    // The plain bytes come back with the padding removed. Invalid padding throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);
   }

@@ -68,7 +68,7 @@ public class Command_VALTAREX_OnlyGeo : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // 48 bytes in gives 32 to 47 bytes out after PKCS7. Corrupt data throws
+    // PKCS7 padding is stripped here. Corrupt data throws
     // CryptographicException.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

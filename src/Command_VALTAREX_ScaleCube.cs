@@ -74,7 +74,7 @@ public class Command_VALTAREX_ScaleCube : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // PKCS7 strips 1 to 16 pad bytes, so 48 cipher bytes give 32 to 47 plain bytes. Bad data
+    // PKCS7 strips 1 to 16 pad bytes from the last block. Bad data
     // throws CryptographicException.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

@@ -72,7 +72,7 @@ public override string EnglishName
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // 48 cipher bytes decrypt to 32 to 47 bytes after PKCS7 padding removal. Tampered input
+    // The cipher bytes decrypt with the PKCS7 padding removed. Tampered input
     // throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);

@@ -72,7 +72,7 @@ public class Command_VALTAREX_UERhinoBridge : Command
     rijn.Padding = PaddingMode.PKCS7;
 
     ICryptoTransform trans = rijn.CreateDecryptor();
-    // PKCS7 strips 1 to 16 bytes, so 48 become 32 to 47. A wrong key or corrupt data throws.
+    // PKCS7 strips 1 to 16 padding bytes. A wrong key or corrupt data throws.
     byte[] plainBytes = trans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     return Encoding.UTF8.GetString(plainBytes);
   }
