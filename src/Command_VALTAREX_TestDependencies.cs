@@ -17,7 +17,7 @@ public class Command_VALTAREX_TestDependencies : Command
   private PythonScript m_script;
   private PythonCompiledCode m_compiledCode;
 
-public override string EnglishName
+  public override string EnglishName
   {
     get { return "VALTAREX_TestDependencies"; }
   }

@@ -22,11 +22,11 @@ public class CompilerPlugin : PlugIn
     LoadReturnCode rc = base.OnLoad(ref errorMessage);
 
     string msg = "Loading Brightwater Studio Tools";
-          // The message is a literal, so this check always passes; it guards against the text
-          // being blanked.
-          if(msg != null && msg.Trim() != string.Empty) {
-        RhinoApp.WriteLine(msg);
-      }
+    // The message is a literal, so this check always passes; it guards against the text being
+    // blanked.
+    if(msg != null && msg.Trim() != string.Empty) {
+      RhinoApp.WriteLine(msg);
+    }
 
     return rc;
   }
